@@ -29,14 +29,13 @@ static class Lanceur
         // Local State.
         Directory.CreateDirectory(profil);
 
-        // Chrome is tried only when Edge gives null, so the variable named edge may hold a Chrome
-        // path.
-        string edge = Trouver("msedge.exe",
+        // Chrome is tried only when Edge gives null.
+        string navigateur = Trouver("msedge.exe",
             @"Microsoft\Edge\Application\msedge.exe") ??
             Trouver("chrome.exe",
             @"Google\Chrome\Application\chrome.exe");
 
-        if (edge == null)               // navigateur ordinaire en dernier recours
+        if (navigateur == null)         // navigateur ordinaire en dernier recours
         {
             MessageBox.Show("Microsoft Edge est introuvable : le jeu va s'ouvrir dans ton navigateur.",
                 "NaruTeuFeuTeu");
@@ -60,7 +59,7 @@ static class Lanceur
             "--ignore-gpu-blocklist --enable-gpu-rasterization --enable-zero-copy " +
             "--use-angle=d3d11 --enable-webgl";
 
-        var psi = new ProcessStartInfo(edge, args);
+        var psi = new ProcessStartInfo(navigateur, args);
         psi.UseShellExecute = false;
         Process.Start(psi);
     }
