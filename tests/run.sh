@@ -11,7 +11,7 @@ verifier() { # name, then a command that must succeed
 }
 nouveau() { export HOME; HOME=$(mktemp -d "/tmp/lanceur test.XXXXXX"); cd "$HOME" || exit 1; }
 profil() { echo "$HOME"/.local/share/*/profil; }
-# Registers the stand-in (or, with a third argument, a missing file) as $1 under App Paths.
+# Registers the stand-in as $1 under App Paths; a suffix as $2 makes the path point at no file.
 app_paths() {
     local cle="$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/app paths/$1"
     mkdir -p "$cle" && ln -sf "$STUB" "$HOME/$1"
